@@ -8,7 +8,7 @@ namespace Privaro.Test.Ft {
         /// Takes the offending command and a description of the failure.
         /// </summary>
         public CommandLineProcessingException ( string command, string message )
-            : base ( string.Format ( "commandlineprocessingexception",
+            : base ( Util.Message.Fmt ( "commandlineprocessingexception",
                                      command, message ) )
         {
         }

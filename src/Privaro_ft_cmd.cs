@@ -105,6 +105,17 @@ namespace Privaro.Test.Ft {
 				cmd.ParseArgs(args);
 				cmd.setPlaybackProperties();
 
+				// The log type is validated and set before the session is initialized and the
+				// version is checked, since a version mismatch already writes to the playback log
+				// in that format. The log extension server is closed before the error is thrown.
+				if (!cmd.IsLogTypeValid())
+				{
+					String errMsg = Message.Fmt("privaro_ft.no_option_value", cmd.GetLogType(), "[html,text,TPTP,TestManager,none]");
+					LogExtensionUtil.CloseJavaServer();
+					throw new InvalidCommandLineException(errMsg);
+				}
+				cmd.SetLogTypeOption();
+
 				// Session setup is skipped only when -writeconfig is the sole command. WriteConfig
 				// opens and closes its own session, so a lone -writeconfig would otherwise start a
 				// second one. Any other command on the line needs the shared session. The same
@@ -133,17 +144,6 @@ namespace Privaro.Test.Ft {
 						}
 					}
 				}
-
-				// The log type is validated only after the session is initialized and the version
-				// is checked. An invalid -rt.log_format therefore fails only after that work has
-				// been done, and the log extension server is closed before the error is thrown.
-				if (!cmd.IsLogTypeValid())
-				{
-					String errMsg = Message.Fmt("privaro_ft.no_option_value", cmd.GetLogType(), "[html,text,TPTP,TestManager,none]");
-					LogExtensionUtil.CloseJavaServer();
-					throw new InvalidCommandLineException(errMsg);
-				}
-				cmd.SetLogTypeOption();
 
 				cmd.Run();
 
@@ -737,10 +737,7 @@ namespace Privaro.Test.Ft {
 									    throw new InvalidCommandLineException(errMsg);
 									}
 									// The enable flag is written to the configuration file during
-									// parsing, not in Run. Its value is not consumed: the loop
-									// variable is not advanced, so the next pass treats "true" or
-									// "false" as a naked script argument and fails unless a
-									// playback precedes it.
+									// parsing, not in Run. Its value is consumed after it is written.
 									if(args[i+1].ToLower().Equals("true"))
 									{
 									    StreamWriter em2 = new StreamWriter(ArmRFTConstants.ARM_CONFIGURE_FILE);
@@ -758,6 +755,7 @@ namespace Privaro.Test.Ft {
 									    String errMsg = Message.Fmt("ARM_enablement_no_option_value", arg);
 									    throw new InvalidCommandLineException(errMsg);
 									}
+									i++;
 
 					}		
 					else if(arg.Equals(EXEC_MODE))

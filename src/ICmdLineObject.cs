@@ -1,0 +1,10 @@
+namespace Privaro.Test.Ft.Application {
+
+	/// <summary>
+	/// A command of the command line.
+	/// </summary>
+	public interface ICmdLineObject
+	{
+		void Run();
+	}
+}
