@@ -1,5 +1,3 @@
-using Privaro.Test.Ft.Util;
-
 namespace Privaro.Test.Ft.Application {
 
 	/// <summary>
@@ -9,10 +7,7 @@ namespace Privaro.Test.Ft.Application {
 	{
 		public void Run()
 		{
-			IPrivaro_ide ide = Privaro_ft_impl.GetIDEClient();
-			if (ide == null)
-				throw new CommandLineProcessingException("activate", Message.Fmt("privaro_ft.no_ide"));
-			ide.Activate();
+			Privaro_ft_impl.GetIDEClient("activate").Activate();
 		}
 	}
 }

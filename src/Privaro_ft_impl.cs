@@ -1,5 +1,7 @@
 using System;
 
+using Privaro.Test.Ft.Util;
+
 namespace Privaro.Test.Ft.Application {
 
 	/// <summary>
@@ -20,8 +22,13 @@ namespace Privaro.Test.Ft.Application {
 			ideClient = client;
 		}
 
-		public static IPrivaro_ide GetIDEClient()
+		/// <summary>
+		/// The session's IDE; the option that needs it fails when there is none.
+		/// </summary>
+		public static IPrivaro_ide GetIDEClient(String option)
 		{
+			if (ideClient == null)
+				throw new CommandLineProcessingException(option, Message.Fmt("privaro_ft.no_ide"));
 			return ideClient;
 		}
 

@@ -43,26 +43,105 @@ namespace Privaro.Test.Ft.Script.Impl {
 		{
 		}
 
-		public static void SetSessionHost(String host) { sessionHost = host; }
-		public static String GetSessionHost() { return sessionHost; }
-		public static void SetSessionPort(int port) { sessionPort = port; }
-		public static int GetSessionPort() { return sessionPort; }
-		public static void SetSessionId(int id) { sessionId = id; }
-		public static int GetSessionId() { return sessionId; }
-		public static void SetUserName(String name) { userName = name; }
-		public static void SetPassword(String value) { password = value; }
-		public static void SetProject(String value) { project = value; }
-		public static void SetProjectName(String name) { projectName = name; }
-		public static void SetLogBuild(String build) { logBuild = build; }
-		public static void SetLogFolder(String folder) { logFolder = folder; }
-		public static void SetLogName(String name) { logName = name; }
-		public static void SetLogMailslot(String mailslot) { logMailslot = mailslot; }
-		public static void SetRemoteExecution(bool remote) { remoteExecution = remote.ToString().ToLower(); }
-		public static void SetLauncherMode(String mode) { launcherMode = mode; }
-		public static void SetLauncherModeArgs(String modeArgs) { launcherModeArgs = modeArgs; }
-		public static void SetDynamicFindEnabled(int enabled) { dynamicFind = (enabled == 1).ToString().ToLower(); }
-		public static void SetExecVars(String vars) { execVars = vars; }
-		public static void SetExecVarsFile(FileInfo file) { execVarsFile = file; }
+		public static void SetSessionHost(String host)
+		{
+			sessionHost = host;
+		}
+
+		public static String GetSessionHost()
+		{
+			return sessionHost;
+		}
+
+		public static void SetSessionPort(int port)
+		{
+			sessionPort = port;
+		}
+
+		public static int GetSessionPort()
+		{
+			return sessionPort;
+		}
+
+		public static void SetSessionId(int id)
+		{
+			sessionId = id;
+		}
+
+		public static int GetSessionId()
+		{
+			return sessionId;
+		}
+
+		public static void SetUserName(String name)
+		{
+			userName = name;
+		}
+
+		public static void SetPassword(String value)
+		{
+			password = value;
+		}
+
+		public static void SetProject(String value)
+		{
+			project = value;
+		}
+
+		public static void SetProjectName(String name)
+		{
+			projectName = name;
+		}
+
+		public static void SetLogBuild(String build)
+		{
+			logBuild = build;
+		}
+
+		public static void SetLogFolder(String folder)
+		{
+			logFolder = folder;
+		}
+
+		public static void SetLogName(String name)
+		{
+			logName = name;
+		}
+
+		public static void SetLogMailslot(String mailslot)
+		{
+			logMailslot = mailslot;
+		}
+
+		public static void SetRemoteExecution(bool remote)
+		{
+			remoteExecution = remote.ToString().ToLower();
+		}
+
+		public static void SetLauncherMode(String mode)
+		{
+			launcherMode = mode;
+		}
+
+		public static void SetLauncherModeArgs(String modeArgs)
+		{
+			launcherModeArgs = modeArgs;
+		}
+
+		public static void SetDynamicFindEnabled(int enabled)
+		{
+			dynamicFind = (enabled == 1).ToString().ToLower();
+		}
+
+		public static void SetExecVars(String vars)
+		{
+			execVars = vars;
+		}
+
+		public static void SetExecVarsFile(FileInfo file)
+		{
+			execVarsFile = file;
+		}
 
 		public void AddArg(String arg)
 		{

@@ -36,7 +36,7 @@ namespace Privaro.Test.Ft.Sys {
 			}
 		}
 
-		public static String GetContextFolder()
+		private static String GetContextFolder()
 		{
 			return Path.Combine(Path.GetTempPath(), "privaro_ft_contexts");
 		}
