@@ -26,6 +26,7 @@ namespace Privaro.Test.Ft.Script.Impl {
 		private String references = "";
 		private String language = "";
 		private CompileAction action = CompileAction.COMPILE;
+		private List<MetadataReference> metadata = null;
 
 		public ScriptCompile(String script)
 			: base(script)
@@ -88,9 +89,13 @@ namespace Privaro.Test.Ft.Script.Impl {
 		{
 			String bin = Path.Combine(datastore, "bin");
 			Directory.CreateDirectory(bin);
-			List<MetadataReference> metadata = new List<MetadataReference>();
-			foreach (String path in GetReferencePaths(datastore, bin))
-				metadata.Add(MetadataReference.CreateFromFile(path));
+			// The references are resolved, and copied, once for all the scripts this command compiles.
+			if (metadata == null)
+			{
+				metadata = new List<MetadataReference>();
+				foreach (String path in GetReferencePaths(datastore, bin))
+					metadata.Add(MetadataReference.CreateFromFile(path));
+			}
 
 			String text = File.ReadAllText(source);
 			Compilation compilation;
