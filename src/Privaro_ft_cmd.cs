@@ -126,7 +126,7 @@ namespace Privaro.Test.Ft {
 					Privaro_ft_impl.SetIDEClient(ideClient);
 					impl.InitTheSession(datastore);
 
-					// The following logic is added to check if the project verison is compatible
+					// The following logic is added to check if the project version is compatible
 					// with the current RFT build
 					if (datastore != null)
 					{
@@ -1077,10 +1077,10 @@ namespace Privaro.Test.Ft {
 					{
 						if (!contexts[i].IsCurrentContext())
 						{
-							string mailslottName = contexts[i].GetMailslotName();
-							if (mailslottName.StartsWith(ideType))
+							string ideMailslot = contexts[i].GetMailslotName();
+							if (ideMailslot.StartsWith(ideType))
 							{
-								return new Privaro_ide_client(mailslottName, ideType);
+								return new Privaro_ide_client(ideMailslot, ideType);
 							}
 						}
 					}
