@@ -740,15 +740,15 @@ namespace Privaro.Test.Ft {
 									// parsing, not in Run. Its value is consumed after it is written.
 									if(args[i+1].ToLower().Equals("true"))
 									{
-									    StreamWriter em2 = new StreamWriter(ArmRFTConstants.ARM_CONFIGURE_FILE);
-										em2.WriteLine(ArmRFTConstants.ARM_CONFIGURE_ENABLE);
-										em2.Close(); 
+									    StreamWriter writer = new StreamWriter(ArmRFTConstants.ARM_CONFIGURE_FILE);
+										writer.WriteLine(ArmRFTConstants.ARM_CONFIGURE_ENABLE);
+										writer.Close(); 
 									}
 									else if(args[i+1].ToLower().Equals("false"))
 									{
-										StreamWriter em2 = new StreamWriter(ArmRFTConstants.ARM_CONFIGURE_FILE);
-										em2.WriteLine(ArmRFTConstants.ARM_CONFIGURE_DISABLE);
-										em2.Close(); 
+										StreamWriter writer = new StreamWriter(ArmRFTConstants.ARM_CONFIGURE_FILE);
+										writer.WriteLine(ArmRFTConstants.ARM_CONFIGURE_DISABLE);
+										writer.Close(); 
 									}
 									else 
 									{
