@@ -413,7 +413,7 @@ namespace Privaro.Test.Ft {
 							String errMsg = Message.Fmt("privaro_ft.too_many_datastores", arg);
 							throw new InvalidCommandLineException(errMsg);
 						}
-						datastore = FileManager.ToHostFileName(new System.String(args[++i].ToCharArray()));
+						datastore = FileManager.ToHostFileName(args[++i]);
 						// CheckDatastore is queued only when -startide appeared earlier on the
 						// line, so argument order decides whether the check runs.
 						if (ideCmdLine)
@@ -432,9 +432,9 @@ namespace Privaro.Test.Ft {
 							DirectoryInfo dirInfo = new DirectoryInfo(datastore);
 							if(!dirInfo.Exists)
 							{
-								String temp = new System.String(datastore.ToCharArray());
+								String missingDatastore = datastore;
 								datastore = null;
-								String errMsg = Message.Fmt("privaro_ft.datastore_not_found", arg, temp);
+								String errMsg = Message.Fmt("privaro_ft.datastore_not_found", arg, missingDatastore);
 								throw new InvalidCommandLineException(errMsg);
 							}
 						}
@@ -509,7 +509,7 @@ namespace Privaro.Test.Ft {
 						{
 							throw new InvalidCommandLineException(Message.Fmt("privaro_ft.no_arg", LANGUAGE));
 						}
-						language = new String(args[++i].ToCharArray());
+						language = args[++i];
 					}
 					else if (arg.Equals(REFERENCE.ToLower()))
 					{
@@ -517,7 +517,7 @@ namespace Privaro.Test.Ft {
 						{
 							throw new InvalidCommandLineException(Message.Fmt("privaro_ft.no_arg", REFERENCE));
 						}
-						references = new String(args[++i].ToCharArray());
+						references = args[++i];
 					}
 					else if (arg.Equals(LOG_BUILD.ToLower()))
 					{
@@ -933,7 +933,7 @@ namespace Privaro.Test.Ft {
 							{
 								break;
 							}
-							references = new String(args[++i].ToCharArray());
+							references = args[++i];
 							break;
 						}
 					}
@@ -959,7 +959,7 @@ namespace Privaro.Test.Ft {
 							{
 								break;
 							}
-							language = new String(args[++i].ToCharArray());
+							language = args[++i];
 							break;
 						}
 					}
