@@ -604,10 +604,8 @@ namespace Privaro.Test.Ft {
 								throw new InvalidCommandLineException(Message.Fmt("privaro_ft.playback.no_iteration_count", arg));
 							}
 						}
-						int iterCount = 1;
-						int ct = GetInt(args[++i]);
-						iterCount = ct;
-						if (ct < -1)
+						int iterCount = GetInt(args[++i]);
+						if (iterCount < -1)
 						{
 							String errMsg = Message.Fmt("privaro_ft.playback.invalid_iteration_count", arg, args[i]);
 							throw new InvalidCommandLineException(errMsg);
