@@ -486,9 +486,9 @@ namespace Privaro.Test.Ft {
 						}
 						String references = GetReferencesArg(args);
 						String language = GetLanguageArg(args);
-						ScriptCompile csc = new ScriptCompile(nameSpace, references, language);
-                        csc.SetCompileAction(ScriptCompile.CompileAction.COMPILEALL);
-						commands.Add(csc);
+						ScriptCompile compile = new ScriptCompile(nameSpace, references, language);
+                        compile.SetCompileAction(ScriptCompile.CompileAction.COMPILEALL);
+						commands.Add(compile);
 					}
 					else if (arg.Equals(RECOMPILE_ALL.ToLower()))
 					{
@@ -499,9 +499,9 @@ namespace Privaro.Test.Ft {
 						}
 						String references = GetReferencesArg(args);
 						String language = GetLanguageArg(args);
-						ScriptCompile csc = new ScriptCompile(nameSpace, references, language);
-						csc.SetCompileAction(ScriptCompile.CompileAction.RECOMPILEALL);
-						commands.Add(csc);
+						ScriptCompile compile = new ScriptCompile(nameSpace, references, language);
+						compile.SetCompileAction(ScriptCompile.CompileAction.RECOMPILEALL);
+						commands.Add(compile);
 					}
 					else if (arg.Equals(LANGUAGE.ToLower()))
 					{
