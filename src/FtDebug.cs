@@ -37,7 +37,7 @@ namespace Privaro.Test.Ft.Util {
 			Write("trace", message);
 		}
 
-		public void debug(String message)
+		public void Debug(String message)
 		{
 			Write("debug", message);
 		}

@@ -354,7 +354,7 @@ namespace Privaro.Test.Ft {
 							{
 								String val = args[i];
 								if (FtDebug.DEBUG)
-									debug.debug("dynamicfindoption option value is" + val);
+									debug.Debug("dynamicfindoption option value is" + val);
 
 								if (!("true".Equals(val.ToLower())) && !("false".Equals(val.ToLower())))
 									throw new InvalidCommandLineException(errMsg);
